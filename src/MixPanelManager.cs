@@ -217,9 +217,20 @@ namespace UniMixPanel
 				float selectionTreshold = 0; // this value is calculated to be the cohortProbability of every cohorts.
 				Debug.Log("MixPanelManager : Select Cohort : " + selectProbability);
 				
-				// Only the default group is drawn here; no cohort name is saved by this draw.
+				// The default group takes the first band, then each cohort the next one, in abTests order.
 				bool isInDefaultCohort = SelectCohort(selectProbability, InDefaultCohortProbability, ref selectionTreshold);
 				IsInDefaultCohort = isInDefaultCohort;
+				if(!isInDefaultCohort)
+				{
+					foreach(Cohort cohort in cohorts)
+					{
+						if(SelectCohort(selectProbability, cohort.GetInCohortProbability(debug), ref selectionTreshold))
+						{
+							CohortName = cohort.cohortName;
+							break;
+						}
+					}
+				}
 				
 				HaveChosenIfUseMixPanel = true;
 			}
