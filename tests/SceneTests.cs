@@ -6,7 +6,6 @@ using GameFramework;
 using GameFramework.SimpleGame;
 using mixpanel;
 using UniAds;
-using UniMixPanel;
 using UniPurchase.RemoveAds;
 using UnityEngine;
 using UnityEngine.Purchasing;
@@ -25,11 +24,16 @@ namespace UniMixPanel.Tests
 
 		public SceneTests()
 		{
+			ClearSavedAndSent();
+			PurchaseRemoveAdsManager.storeAnswersPaid = false;
+			Application.isPlaying = true;
+		}
+
+		static void ClearSavedAndSent()
+		{
 			PlayerPrefs.DeleteAll();
 			Mixpanel.events.Clear();
 			Mixpanel.people.properties.Clear();
-			PurchaseRemoveAdsManager.storeAnswersPaid = false;
-			Application.isPlaying = true;
 		}
 
 		public void Dispose()
@@ -140,9 +144,7 @@ namespace UniMixPanel.Tests
 			Launch(false, -1f, AddTest("Red"));
 			Assert.Equal("Control", Profile("AB Test"));
 
-			PlayerPrefs.DeleteAll();
-			Mixpanel.events.Clear();
-			Mixpanel.people.properties.Clear();
+			ClearSavedAndSent();
 			Mixpanel outside = Launch(false, -1f, AddTest("Red"));
 			Assert.False(outside.enabled);
 			Assert.Empty(Mixpanel.people.properties);
@@ -151,7 +153,7 @@ namespace UniMixPanel.Tests
 			Quit();
 
 			// Past the default group's band, each cohort takes the next one: 0 then 0.50 and 0.50.
-			PlayerPrefs.DeleteAll();
+			ClearSavedAndSent();
 			ABTestUnion red = AddTest("Red");
 			ABTestUnion blue = AddTest("Blue");
 			Launch(true, 0f, red, blue);
