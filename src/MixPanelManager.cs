@@ -142,7 +142,7 @@ namespace UniMixPanel
 			get 
 			{
 				// UTC time with no zone suffix, e.g. "2024-03-05T14:07:09" as a pattern.
-				return DateTime.UtcNow.ToString ("yyyy-MM-dd'T'HH:mm:ss");
+				return DateTime.UtcNow.ToString ("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 

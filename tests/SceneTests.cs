@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using GameFramework;
@@ -168,8 +169,12 @@ namespace UniMixPanel.Tests
 		{
 			PlayerPrefs.SetInt("MixPanelManager_GamePlayedCount", 3);
 			PlayerPrefs.SetInt("ScoreManager_BestScore", 40);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("th-TH");
 			Launch(false, 1f);
+			CultureInfo.CurrentCulture = culture;
 			string created = Profile("Created");
+			Assert.StartsWith(DateTime.UtcNow.Year + "-", created);
 			Assert.Equal("False", Profile("Ads removed"));
 			Assert.Equal("3", Profile("Games played"));
 			Assert.Equal("40", Profile("High score"));
