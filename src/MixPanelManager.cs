@@ -72,7 +72,7 @@ namespace UniMixPanel
 		
 		private bool IsInDefaultCohort
 		{
-			get { return PlayerPrefs.GetInt(isInDefaultCohort_keySave, 0) == 1 ? true : false; }
+			get { return PlayerPrefs.GetInt(isInDefaultCohort_keySave, 0) == 1; }
 			set
 			{
 				Debug.Log("MixPanelManager : IsInDefaultCohort = " + value);
@@ -100,7 +100,7 @@ namespace UniMixPanel
 		
 		private bool HaveChosenIfUseMixPanel
 		{
-			get { return PlayerPrefs.GetInt(haveChosenIfUseMixPanel_keySave, 0) == 1 ? true : false; }
+			get { return PlayerPrefs.GetInt(haveChosenIfUseMixPanel_keySave, 0) == 1; }
 			set
 			{ 
 				PlayerPrefs.SetInt(haveChosenIfUseMixPanel_keySave, value ? 1 : 0); 
@@ -110,7 +110,7 @@ namespace UniMixPanel
 		private bool FirstTimeAppLaunched
 		{
 			// Defaults to 1, so a device with no saved value counts as a first launch.
-			get { return PlayerPrefs.GetInt(firstTimeAppLaunch_keySave, 1) == 1 ? true : false; }
+			get { return PlayerPrefs.GetInt(firstTimeAppLaunch_keySave, 1) == 1; }
 			set
 			{ 
 				PlayerPrefs.SetInt(firstTimeAppLaunch_keySave, value ? 1 : 0); 
