@@ -214,17 +214,17 @@ namespace UniMixPanel
 				// With a default chance of 0.05, a draw of 0.03 puts the player in the default
 				// group and 0.40 does not.
 				float selectProbability = UnityEngine.Random.Range(0f, 1f);	// random select
-				float selectionTreshold = 0; // this value is calculated to be the cohortProbability of every cohorts.
+				float selectionThreshold = 0; // this value is calculated to be the cohortProbability of every cohorts.
 				Debug.Log("MixPanelManager : Select Cohort : " + selectProbability);
 				
 				// The default group takes the first band, then each cohort the next one, in abTests order.
-				bool isInDefaultCohort = SelectCohort(selectProbability, InDefaultCohortProbability, ref selectionTreshold);
+				bool isInDefaultCohort = SelectCohort(selectProbability, InDefaultCohortProbability, ref selectionThreshold);
 				IsInDefaultCohort = isInDefaultCohort;
 				if(!isInDefaultCohort)
 				{
 					foreach(Cohort cohort in cohorts)
 					{
-						if(SelectCohort(selectProbability, cohort.GetInCohortProbability(debug), ref selectionTreshold))
+						if(SelectCohort(selectProbability, cohort.GetInCohortProbability(debug), ref selectionThreshold))
 						{
 							CohortName = cohort.cohortName;
 							break;
@@ -412,10 +412,10 @@ namespace UniMixPanel
 		/// or under it, so repeated calls split 0..1 into bands, e.g. 0.05 then 0.10 gives bands up
 		/// to 0.05 and up to 0.15.
 		/// </summary>
-		private bool SelectCohort(float selectProbability, float cohortProbability, ref float selectionTreshold)
+		private bool SelectCohort(float selectProbability, float cohortProbability, ref float selectionThreshold)
 		{
-			selectionTreshold += cohortProbability;
-			if(selectProbability <= selectionTreshold)
+			selectionThreshold += cohortProbability;
+			if(selectProbability <= selectionThreshold)
 				return true;
 			return false;
 		}
