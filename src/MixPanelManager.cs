@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using GameFramework;
 using GameFramework.SimpleGame;
-using UniMixPanel;
 using UniAds;
 using UniPurchase.RemoveAds;
 using UnityEngine.Purchasing;
